@@ -1,0 +1,28 @@
+using UnityEngine;
+
+[ExecuteInEditMode]
+public class EffectScaler : MonoBehaviour
+{
+    public float particleScale = 1.0F;
+
+    public bool alsoScaleGameobject = true;
+
+    private void ScaleShurikenSystems(float scaleFactor){
+
+    }
+    
+    void ScaleLegacySystems(float scaleFactor)
+    {        
+    }
+
+
+    private void ScaleTrailRenderers(float scaleFactor)
+    {
+        TrailRenderer[] allTrailRenderers = GetComponentsInChildren<TrailRenderer>();
+        foreach (TrailRenderer trailRenderer in allTrailRenderers)
+        {
+            trailRenderer.startWidth *= scaleFactor;
+            trailRenderer.endWidth *= scaleFactor;
+        }
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class SpritesHolder : MonoBehaviour
+{
+    public Sprite[] Sprites;
+}

@@ -7,6 +7,27 @@ public class EffectScaler : MonoBehaviour
 
     public bool alsoScaleGameobject = true;
 
+    float prevScale;
+
+    void Start()
+    {
+        prevScale = particleScale;
+    }
+
+    void Update()
+    {
+        if (particleScale != prevScale)
+        {
+            float scaleFactor = particleScale / prevScale;
+            ScaleShurikenSystems(scaleFactor);
+            ScaleLegacySystems(scaleFactor);
+            ScaleTrailRenderers(scaleFactor);
+            if (alsoScaleGameobject)
+                transform.localScale *= scaleFactor;
+            prevScale = particleScale;
+        }
+    }
+
     private void ScaleShurikenSystems(float scaleFactor){
 
     }

@@ -35,6 +35,16 @@ public class TiledMap : MonoBehaviour
 
     private Transform mTran;
 
+    private void Awake()
+    {
+        mTran = transform;
+    }
+
+    private void OnDrawGizmos()
+    {
+        DrawMap();
+    }
+
     private void DrawMap()
     {
         if (mTran == null)

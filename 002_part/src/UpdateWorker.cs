@@ -26,7 +26,9 @@ internal class UpdateWorker : MonoBehaviour
     private const string PLATFORM = "pc";
 #endif
     //APM url，用于收集故障日志。url为空的话不进行收集！
-    private const string APM_URL = "http://apm.example/api/apm/YOUR_APM_APP_ID";
+    private static string APM_URL = "http://apm.example/api/apm/YOUR_APM_APP_ID";
+    //HTTP-DNS地址，APM域名解析失败时使用
+    private static string HTTP_DNS_URL = "http://119.29.29.29/d";
     //下载辅助包时头信息的长度
     private const int DOWNLOAD_HEADER_SIZE = 4;
 
@@ -192,6 +194,10 @@ internal class UpdateWorker : MonoBehaviour
         Global.Dic["GameDefineIsSmallPkg"] = TryGetValue(gameDefineDic, "IsSmallPkg");
         Global.Dic["LocalSmallVersion"] = TryGetValue(gameDefineDic, "SmallVersion");
         Global.Dic["IsGpPkg"] = TryGetValue(gameDefineDic, "IsGpPkg");
+        if (!string.IsNullOrEmpty(TryGetValue(gameDefineDic, "ApmUrl")))
+            APM_URL = TryGetValue(gameDefineDic, "ApmUrl");
+        if (!string.IsNullOrEmpty(TryGetValue(gameDefineDic, "HttpDnsUrl")))
+            HTTP_DNS_URL = TryGetValue(gameDefineDic, "HttpDnsUrl");
 
         LogDebug("更新地址:" + Global.Dic["UpdateUrl"]);
         LogDebug("包内版本号:" + Global.appVersion);
@@ -2043,7 +2049,7 @@ internal class UpdateWorker : MonoBehaviour
             if (we.Status.ToString().Equals("NameResolutionFailure"))
             {
                 //尝试对APM域名解析，解析成功后重发
-                string dnsIP = DnsRetryGet("apm.example");
+                string dnsIP = DnsRetryGet(new Uri(APM_URL).Host);
                 if (!dnsIP.Equals("0"))
                 {
                     Debug.Log("获取到DNS重连IP: " + dnsIP);
@@ -2080,7 +2086,7 @@ internal class UpdateWorker : MonoBehaviour
     static string DnsRetryGet(string doMain)
     {
         string rs;
-        string url = "http://119.29.29.29/d?dn=";
+        string url = HTTP_DNS_URL + "?dn=";
         var reg = new Regex(@"((2[0-4]\d|25[0-5]|[01]?\d\d?)\.){3}(2[0-4]\d|25[0-5]|[01]?\d\d?)");
         try
         {

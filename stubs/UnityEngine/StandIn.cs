@@ -33,7 +33,7 @@ namespace UnityEngine
         internal static readonly List<KeyValuePair<Object, float>> s_Destroys = new List<KeyValuePair<Object, float>>();
         internal static readonly HashSet<KeyCode> s_Keys = new HashSet<KeyCode>();
         static readonly ConcurrentQueue<Action> s_Posted = new ConcurrentQueue<Action>();
-        static readonly Dictionary<string, MethodInfo> s_Methods = new Dictionary<string, MethodInfo>();
+        static readonly Dictionary<(Type, string, int), MethodInfo> s_Methods = new Dictionary<(Type, string, int), MethodInfo>();
         static HashSet<string> s_GuiPresses = new HashSet<string>(), s_GuiPressing = new HashSet<string>();
         static List<string> s_GuiLabels = new List<string>(), s_LastGuiLabels = new List<string>();
 
@@ -189,7 +189,7 @@ namespace UnityEngine
         internal static bool Send(Component c, string message, object arg = null)
         {
             var argc = arg == null ? 0 : 1;
-            var key = c.GetType().FullName + "." + message + "/" + argc;
+            var key = (c.GetType(), message, argc);
             if (!s_Methods.TryGetValue(key, out var method))
             {
                 for (var t = c.GetType(); method == null && t != null && t.Assembly != typeof(StandIn).Assembly; t = t.BaseType)

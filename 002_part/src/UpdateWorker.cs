@@ -1468,6 +1468,7 @@ internal class UpdateWorker : MonoBehaviour
             else
             {
                 // 尝试一次http 避免服务器https证书过期
+                nowUrl = url;
                 var httpIsUsing = m_isUsingHttps;
                 m_isUsingHttps = false;
                 if (httpIsUsing)

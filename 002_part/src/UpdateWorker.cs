@@ -748,7 +748,7 @@ internal class UpdateWorker : MonoBehaviour
                 m_www = null;
 
                 updateLog = ParseUpdateLog(updateLog);
-                if (updateLog.Contains("<img>") == true)
+                if (m_logImgCnt > 0)
                 {
                     m_tipGo.SetActive(true);
                     ShowUpdateLogImg();
@@ -792,6 +792,10 @@ internal class UpdateWorker : MonoBehaviour
             }
             //开始下载资源
             LogUser("开始下载...");
+            if (m_btnStopDownload != null)
+            {
+                m_btnStopDownload.gameObject.SetActive(true);
+            }
             m_isDownloading = true;//下载游戏资源
             m_downloadKBSizeMax = downloadSize / 1024;//需下载kb数即更新包的大小
             m_totalProgress = 10;

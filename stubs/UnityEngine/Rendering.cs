@@ -129,11 +129,6 @@ namespace UnityEngine
 
     public class TextAsset : Object
     {
-        public TextAsset(string text)
-        {
-            this.text = text;
-        }
-
         public string text { get; private set; }
         public byte[] bytes => Encoding.UTF8.GetBytes(text);
     }

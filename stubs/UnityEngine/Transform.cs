@@ -81,13 +81,13 @@ namespace UnityEngine
 
         public Vector3 forward => rotation * Vector3.forward;
 
-        public Vector3 TransformPoint(Vector3 p)
+        internal Vector3 TransformPoint(Vector3 p)
         {
             p = localRotation * Vector3.Scale(localScale, p) + localPosition;
             return m_Parent == null ? p : m_Parent.TransformPoint(p);
         }
 
-        public Vector3 InverseTransformPoint(Vector3 p)
+        internal Vector3 InverseTransformPoint(Vector3 p)
         {
             if (m_Parent != null)
                 p = m_Parent.InverseTransformPoint(p);

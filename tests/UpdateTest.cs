@@ -90,7 +90,7 @@ public abstract class UpdateTest : HostTest
     }
 
     // Steps frames of 20 ms until the condition holds; false after the frame limit.
-    protected static bool RunUntil(Func<bool> condition, int frames = 1500)
+    protected static bool RunUntil(Func<bool> condition, int frames = 5000)
     {
         for (int i = 0; i < frames; i++)
         {

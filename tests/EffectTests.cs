@@ -276,7 +276,10 @@ public class EffectTests : HostTest
         Assert.Equal(3, cubes.Count);
         Assert.Contains(cubes, g => g.Color.Equals(map.BlockColor) && g.A == new Vector3(0.5f, 0, 1.5f));
         Assert.Contains(cubes, g => g.Color.Equals(map.CustomWalkColor) && g.A == new Vector3(1.5f, 0, 0.5f));
-        map.ResetMapSize(3, 1);
-        Assert.Equal(new[] { 1, 1, 0 }, map.Tiles);
+        map.ResetMapSize(3, 3);
+        Assert.Equal(new[] { 1, 1, 0, 1, 0, 0, 0, 0, 0 }, map.Tiles);
+        Step(1, 0.1f);
+        Assert.Contains(StandIn.Gizmos, g => g.Color.Equals(map.CustomWalkColor) && g.A == new Vector3(1.5f, 0, 0.5f));
+        Assert.Contains(StandIn.Gizmos, g => g.Color.Equals(map.BoundColor) && g.A == new Vector3(1.5f, 0, 1.5f) && g.B == new Vector3(3, 0, 3));
     }
 }

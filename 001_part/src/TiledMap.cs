@@ -163,6 +163,7 @@ public class TiledMap : MonoBehaviour
     public void ResetMapSize(int xCount, int zCount)
     {
         var tiles = new int[xCount * zCount];
+        var customTiles = new int[xCount * zCount];
         for (var i = 0; i < xCount; i++)
         {
             for (var j = 0; j < zCount; j++)
@@ -170,15 +171,18 @@ public class TiledMap : MonoBehaviour
                 if (i < TileCountX && j < TileCountZ)
                 {
                     tiles[i * zCount + j] = Tiles[i * TileCountZ + j];
+                    customTiles[i * zCount + j] = CustomTiles[i * TileCountZ + j];
                 }
                 else
                 {
                     tiles[i * zCount + j] = 0;
+                    customTiles[i * zCount + j] = 0;
                 }
             }
         }
 
         Tiles = tiles;
+        CustomTiles = customTiles;
         TileCountX = xCount;
         TileCountZ = zCount;
     }

@@ -56,7 +56,7 @@ public class EffectDelay : EffectTool
 
 	void Update ()
 	{
-		if (_done == false) {
+		if (activeTool && _done == false) {
 			_timer -= Time.deltaTime;
 			if (_timer <= 0) {
 				setChildActive (true);

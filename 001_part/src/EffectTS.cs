@@ -40,6 +40,7 @@ public class EffectTS : EffectTool
 	public override void OnDestroy ()
 	{
 		base.OnDestroy ();
+		Destroy (mMaterial);
 		mMaterial = null;
 	}
 

@@ -139,7 +139,7 @@ public class TiledMap : MonoBehaviour
             var p = Vector3.zero;
             if (AStarPath.Length > 0)
             {
-                p = new Vector3((float) AStarPath[0].Key, 0, (float) AStarPath[0].Value);
+                p = new Vector3((float) AStarPath[0].Key, center.y, (float) AStarPath[0].Value);
             }
 
             for (var i = 0; i < AStarPath.Length; i++)

@@ -215,6 +215,11 @@ namespace UnityEngine
             if (obj.m_Destroyed)
                 return;
             var go = obj as GameObject;
+            if (go == null && !(obj is Component))
+            {
+                obj.m_Destroyed = true;
+                return;
+            }
             var components = go != null ? go.GetComponentsInChildren<Component>(true) : new[] { (Component)obj };
             foreach (var c in components)
             {

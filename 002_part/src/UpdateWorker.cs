@@ -482,6 +482,9 @@ internal class UpdateWorker : MonoBehaviour
 
         var serverlistDic = new Dictionary<string, string>();
         Dictionary<string, string> versionCheckDic = null;
+        if (string.IsNullOrEmpty(updateUrl))
+            versionCheckDic = new Dictionary<string, string>();
+        else
         {
             var enumerator = BeginSafeDownload(updateUrl + "VersionCheckDic.txt?id=" + GetTimeStamp(), ReadSimpleConfig, ApmCode.LoadVersionCheckError, null, serverlistDic);
             while (versionCheckDic == null)
@@ -884,6 +887,8 @@ internal class UpdateWorker : MonoBehaviour
             catch (Exception e)
             {
                 SendLogServerUnique(ApmCode.ResourceIntegrationError, e.Message);
+                LogError("整合资源失败", e.Message);
+                yield break;
             }
             //写入和记录本次更新的所有的文件的地址到FileList.txt
             LogUser("保存文件列表", SdRootPath + InfoDir + "FileList.txt");

@@ -510,7 +510,8 @@ internal class UpdateWorker : MonoBehaviour
                 Global.Dic["ServerVersionPatch"] = versionCheckDic[Global.appVersion];
                 LogDebug("VersionCheckDic匹配：包内" + Global.appVersion + "-->" + versionCheckDic[Global.appVersion]);
             }
-            else if (Global.appVersion.CompareTo(Global.Dic["ServerVersion"]) > 0)//非验证版本却大版本更新回滚
+            else if ((Version.TryParse(Global.appVersion, out Version appVer) && Version.TryParse(Global.Dic["ServerVersion"].ToString(), out Version serverVer)
+                ? appVer.CompareTo(serverVer) : Global.appVersion.CompareTo(Global.Dic["ServerVersion"])) > 0)//非验证版本却大版本更新回滚
             {
                 Global.Dic["ServerVersion"] = Global.currentVersion;
                 Global.Dic["ServerBigVersion"] = Global.Dic["LocalBigVersion"];
@@ -1417,6 +1418,7 @@ internal class UpdateWorker : MonoBehaviour
             var btnOK = btnOkTran.GetComponent<Button>();
             if (btnOK != null)
             {
+                btnOK.onClick.RemoveAllListeners();
                 if (okCallback != null)
                     btnOK.onClick.AddListener(okCallback);
                 if (!string.IsNullOrEmpty(ok))
@@ -1430,6 +1432,7 @@ internal class UpdateWorker : MonoBehaviour
             var btnCancel = btncancelTran.GetComponent<Button>();
             if (btnCancel != null)
             {
+                btnCancel.onClick.RemoveAllListeners();
                 if (cancelCallback != null)
                     btnCancel.onClick.AddListener(cancelCallback);
                 if (!string.IsNullOrEmpty(cancel))

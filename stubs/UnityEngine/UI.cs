@@ -50,6 +50,8 @@ namespace UnityEngine.Events
 
         public void AddListener(UnityAction call) => m_Calls.Add(call);
 
+        public void RemoveAllListeners() => m_Calls.Clear();
+
         public void Invoke()
         {
             foreach (var call in m_Calls.ToArray())

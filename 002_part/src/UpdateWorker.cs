@@ -1710,7 +1710,7 @@ internal class UpdateWorker : MonoBehaviour
                 }
 
                 if(!outDic.ContainsKey(pair[0]))
-                    outDic.Add(pair[0], pair.Length > 1 ? pair[1] : "");
+                    outDic.Add(pair[0], pair.Length > 1 ? (dic2 == null ? configLines[i].Substring(pair[0].Length + 1) : pair[1]) : "");
                 else
                 {
                     Debug.LogWarning(string.Format("[Warning]有重复键值配置项 url:{0} key:{1}", m_www.url, pair[0]));

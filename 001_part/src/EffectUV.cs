@@ -41,6 +41,9 @@ public class EffectUV : EffectTool
 	public override void OnDestroy ()
 	{
 		base.OnDestroy ();
+		Renderer render = GetComponent<Renderer>();
+		if (render != null)
+			Destroy (render.material);
 		_mainMaterial = null;
 	}
 

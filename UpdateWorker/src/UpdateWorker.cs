@@ -74,7 +74,7 @@ internal class UpdateWorker : MonoBehaviour
     private int m_downloadKBSize;//下载字节索引
     private int m_downloadingKBSize;//正在下载文件的字节数
 
-    private bool m_debuging = false;//调试模式开启
+    private bool m_debugging = false;//调试模式开启
     private bool m_debugSkipUpdate = false;//调试模式跳过跟新
     private bool m_useDebugUpdateVersion = false;//用测试跟新地址
     private int m_updateMode = 0;//强制更新模式
@@ -431,7 +431,7 @@ internal class UpdateWorker : MonoBehaviour
         m_uiResList.Clear();
         //五指或同时按下A、D、G激活调试模式，一般用不到
         if (Input.touchCount >= 5 || (Input.GetKey(KeyCode.A) && Input.GetKey(KeyCode.D) && Input.GetKey(KeyCode.G)))
-            m_debuging = true;
+            m_debugging = true;
         else
             StartCoroutine(BeginCheckServerVersion());
     }
@@ -698,8 +698,8 @@ internal class UpdateWorker : MonoBehaviour
                 if (localOutsideDic != null && localOutsideDic.ContainsKey(item.Key))//跳过外联文件
                     continue;
 
-                var localMd5 = localVersionDic.ContainsKey(item.Key) ? localVersionDic[item.Key] : null;
-                if (localMd5 != item.Value)//对比服务器与本地
+                var localCrc = localVersionDic.ContainsKey(item.Key) ? localVersionDic[item.Key] : null;
+                if (localCrc != item.Value)//对比服务器与本地
                 {
                     notInLocalFiles.Add(item.Key);//加入Resources待复制列表
                     if (!SdExists(DownloadDir + item.Key) || CRC32String(File.ReadAllBytes(SdRootPath + DownloadDir + item.Key)) != item.Value)//比对Download下的文件资源
@@ -1057,7 +1057,7 @@ internal class UpdateWorker : MonoBehaviour
             var type = clientAsm.GetType("Driver", true);
             var clientGo = new GameObject("Driver");//新建物体gameobject
             clientGo.AddComponent(type);//向此物体添加Driver脚本
-            DestorySelf();//销毁本脚本挂在的东西
+            DestroySelf();//销毁本脚本挂在的东西
             m_totalProgress = 100;
             LogUser("游戏加载启动中,请稍后...");
             if (www.assetBundle != null)
@@ -1075,7 +1075,7 @@ internal class UpdateWorker : MonoBehaviour
     /// <summary>
     /// 销毁更新界面和本物体
     /// </summary>
-    void DestorySelf()
+    void DestroySelf()
     {
         if (m_eventSystemGo != null)
         {
@@ -1104,7 +1104,7 @@ internal class UpdateWorker : MonoBehaviour
         LogUser("游戏启动中,请稍后...");
         SceneManager.LoadScene("Driver", LoadSceneMode.Additive);
         // 隐藏所有
-        DestorySelf();
+        DestroySelf();
     }
 
     /// <summary>
@@ -1270,7 +1270,7 @@ internal class UpdateWorker : MonoBehaviour
 
     void OnGUI()
     {
-        if (!m_debuging)
+        if (!m_debugging)
             return;
 
         var uiMatrix = Matrix4x4.Scale(new Vector3(Screen.width / 960f, Screen.height / 640f, 1));
@@ -1327,7 +1327,7 @@ internal class UpdateWorker : MonoBehaviour
         GUILayout.BeginVertical();
         if (GUILayout.Button("退出调试模式", GUILayout.Height(80)))
         {
-            m_debuging = false;
+            m_debugging = false;
             StartCoroutine(BeginCheckServerVersion());
         }
         if (GUILayout.Button("跳过更新", GUILayout.Height(80)))
@@ -1426,17 +1426,17 @@ internal class UpdateWorker : MonoBehaviour
 
             }
         }
-        var btncancelTran = panelTipTran.Find("background/btnCancel");
-        if (btncancelTran != null)
+        var btnCancelTran = panelTipTran.Find("background/btnCancel");
+        if (btnCancelTran != null)
         {
-            var btnCancel = btncancelTran.GetComponent<Button>();
+            var btnCancel = btnCancelTran.GetComponent<Button>();
             if (btnCancel != null)
             {
                 btnCancel.onClick.RemoveAllListeners();
                 if (cancelCallback != null)
                     btnCancel.onClick.AddListener(cancelCallback);
                 if (!string.IsNullOrEmpty(cancel))
-                    btncancelTran.Find("Text").GetComponent<Text>().text = cancel;
+                    btnCancelTran.Find("Text").GetComponent<Text>().text = cancel;
                 btnCancel.gameObject.SetActive(showCancel);
             }
         }
@@ -1463,12 +1463,12 @@ internal class UpdateWorker : MonoBehaviour
     /// </summary>
     /// <param name="url"></param>
     /// <returns></returns>
-    IEnumerator BeginSafeDownload(string url, Func<Dictionary<string, string>, object> readFunc, int errorCode = 0, string crc = null, Dictionary<string, string> dic2 = null)
+    IEnumerator BeginSafeDownload(string url, Func<Dictionary<string, string>, object> readFunc, int errorCode = 0, string crc = null, Dictionary<string, string> thirdColumnDic = null)
     {
         var nowUrl = url;
 
         LogDebug("开始安全下载：" + nowUrl);
-        object www = null;
+        object result = null;
         var cacheError = "";
         for (int i = 0; i < 3; i++)
         {
@@ -1481,9 +1481,9 @@ internal class UpdateWorker : MonoBehaviour
             {
                 // 尝试一次http 避免服务器https证书过期
                 nowUrl = url;
-                var httpIsUsing = m_isUsingHttps;
+                var httpsWasUsed = m_isUsingHttps;
                 m_isUsingHttps = false;
-                if (httpIsUsing)
+                if (httpsWasUsed)
                 {
                     // 用于异常收集
                     SendLogServer(errorCode, "文件多次下载失败 " + url.Replace("http://", "https://") + " " + cacheError);
@@ -1498,12 +1498,12 @@ internal class UpdateWorker : MonoBehaviour
             yield return m_www;
             while (!m_www.isDone && string.IsNullOrEmpty(m_www.error))
                 yield return null;
-            www = readFunc(dic2);
-            if (www != null)
+            result = readFunc(thirdColumnDic);
+            if (result != null)
             {
-                if (crc != null && www is byte[])
+                if (crc != null && result is byte[])
                 {
-                    var fileCRC = CRC32String(www as byte[]);
+                    var fileCRC = CRC32String(result as byte[]);
                     if (crc != fileCRC)
                     {
                         LogDebug(string.Format("校验失败{0} SerCRC:{1} fileCRC:{2} {3}", i + 1, crc, fileCRC, url));
@@ -1576,7 +1576,7 @@ internal class UpdateWorker : MonoBehaviour
                 }
             }
         }
-        yield return www;
+        yield return result;
     }
 
     /// <summary>
@@ -1628,7 +1628,7 @@ internal class UpdateWorker : MonoBehaviour
         return new WWW(spath);
     }
 
-    byte[] ReadBytes(Dictionary<string, string> tmp)
+    byte[] ReadBytes(Dictionary<string, string> thirdColumnDic)
     {
         if (m_www == null)
             return null;
@@ -1652,7 +1652,7 @@ internal class UpdateWorker : MonoBehaviour
     /// 读取简单配置
     /// </summary>
     /// <returns></returns>
-    Dictionary<string, string> ReadSimpleConfig(Dictionary<string, string> dic2 = null)
+    Dictionary<string, string> ReadSimpleConfig(Dictionary<string, string> thirdColumnDic = null)
     {
         bool DEBUG = false;
         if (m_www == null)
@@ -1701,16 +1701,16 @@ internal class UpdateWorker : MonoBehaviour
             var pair = configLines[i].Split(new char[] { '=' });
             if (pair.Length != 0)
             {
-                if (dic2 != null && pair.Length >= 3)
+                if (thirdColumnDic != null && pair.Length >= 3)
                 {
                     if (pair[2] == "outside")
-                        dic2[pair[0]] = pair[1];
+                        thirdColumnDic[pair[0]] = pair[1];
                     else
-                        dic2[pair[0]] = pair[2];
+                        thirdColumnDic[pair[0]] = pair[2];
                 }
 
                 if(!outDic.ContainsKey(pair[0]))
-                    outDic.Add(pair[0], pair.Length > 1 ? (dic2 == null ? configLines[i].Substring(pair[0].Length + 1) : pair[1]) : "");
+                    outDic.Add(pair[0], pair.Length > 1 ? (thirdColumnDic == null ? configLines[i].Substring(pair[0].Length + 1) : pair[1]) : "");
                 else
                 {
                     Debug.LogWarning(string.Format("[Warning]有重复键值配置项 url:{0} key:{1}", m_www.url, pair[0]));
@@ -2096,14 +2096,14 @@ internal class UpdateWorker : MonoBehaviour
         response.Close();
     }
 
-    static string DnsRetryGet(string doMain)
+    static string DnsRetryGet(string domain)
     {
         string rs;
         string url = HTTP_DNS_URL + "?dn=";
         var reg = new Regex(@"((2[0-4]\d|25[0-5]|[01]?\d\d?)\.){3}(2[0-4]\d|25[0-5]|[01]?\d\d?)");
         try
         {
-            url = doMain.Length > 1 ? url + doMain : "";//异常时，取出来的是空，空请求的返回是0
+            url = domain.Length > 1 ? url + domain : "";//异常时，取出来的是空，空请求的返回是0
 
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
 

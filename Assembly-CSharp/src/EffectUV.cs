@@ -3,7 +3,7 @@ using UnityEngine;
 public class EffectUV : EffectTool
 {
 	Material _mainMaterial;
-	Vector2 _offsex;
+	Vector2 _offset;
 
 	public float TilingStartX = 1.0f;
 	public float TilingStartY = 1.0f;
@@ -70,9 +70,9 @@ public class EffectUV : EffectTool
 			_scrollY += delta * scrollSpeedY;
 			_scrollX = Mathf.Abs (_scrollX) > 10f ? _scrollX - 10f * Mathf.Sign (_scrollX) : _scrollX;
 			_scrollY = Mathf.Abs (_scrollY) > 10f ? _scrollY - 10f * Mathf.Sign (_scrollY) : _scrollY;
-			_offsex.x = _scrollX;
-			_offsex.y = _scrollY;
-			_mainMaterial.mainTextureOffset = _offsex;
+			_offset.x = _scrollX;
+			_offset.y = _scrollY;
+			_mainMaterial.mainTextureOffset = _offset;
 		}
     
     }

@@ -13,7 +13,7 @@ class GameLoader : MonoBehaviour
 		StartCoroutine (LoadLocalAssembly ("UpdateWorker", "UpdateWorker"));
 	}
 
-	private IEnumerator LoadLocalAssembly (string assetmblyName, string mainClassName)
+	private IEnumerator LoadLocalAssembly (string assemblyName, string mainClassName)
 	{
 		WWW www = null;
 
@@ -45,11 +45,11 @@ class GameLoader : MonoBehaviour
 
 		if (string.IsNullOrEmpty (sdAppVersion) || sdAppVersion != appVersion) {
 			// sd卡资源版本为空或和app版本不一致,清除sd里的dll
-			ClearSdDll (assetmblyName);
+			ClearSdDll (assemblyName);
 		}
 
-		LogDebug ("加载本地Assembly：", GetResFullPathWww ("Managed/" + assetmblyName + ".dll.bytes"));
-		www = new WWW (GetResFullPathWww ("Managed/" + assetmblyName + ".dll.bytes"));
+		LogDebug ("加载本地Assembly：", GetResFullPathWww ("Managed/" + assemblyName + ".dll.bytes"));
+		www = new WWW (GetResFullPathWww ("Managed/" + assemblyName + ".dll.bytes"));
 		yield return www;
 		if (string.IsNullOrEmpty (www.error)) {
 			Type driver = Assembly.Load (www.bytes).GetType (mainClassName, true);
@@ -136,12 +136,12 @@ class GameLoader : MonoBehaviour
 	/// <summary>
 	/// 清除sd卡上的dll
 	/// </summary>
-	private void ClearSdDll (string assetmblyName)
+	private void ClearSdDll (string assemblyName)
 	{
-		string assetmblyPath = "Managed/" + assetmblyName + ".dll.bytes";
-		if (File.Exists (SdRootPath + ResDir + assetmblyPath)) {
-			LogDebug ("清除sd卡上的" + assetmblyName, string.Empty);
-			File.Delete (SdRootPath + ResDir + assetmblyPath);
+		string assemblyPath = "Managed/" + assemblyName + ".dll.bytes";
+		if (File.Exists (SdRootPath + ResDir + assemblyPath)) {
+			LogDebug ("清除sd卡上的" + assemblyName, string.Empty);
+			File.Delete (SdRootPath + ResDir + assemblyPath);
 		}
 	}
 }

@@ -128,9 +128,7 @@ class GameLoader : MonoBehaviour
 
 	private string GetStreamingAssetsPath ()
 	{
-		string ret = null;
-		ret = "jar:file://" + Application.dataPath + "!/assets/";
-		return ret;
+		return "jar:file://" + Application.dataPath + "!/assets/";
 	}
 
 	/// <summary>

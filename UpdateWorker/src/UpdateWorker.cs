@@ -38,9 +38,7 @@ internal class UpdateWorker : MonoBehaviour
     private static readonly uint[] CRC32_TABLE = MakeCRC32Table();
 
     //APM日志相关
-#pragma warning disable CS0414
     private static Dictionary<int, bool> m_apmCodeDic = new Dictionary<int, bool>();
-#pragma warning restore CS0414
 
     //GUI模式相关
     private string m_password = "";
@@ -2105,7 +2103,7 @@ internal class UpdateWorker : MonoBehaviour
         {
             url = domain.Length > 1 ? url + domain : "";//异常时，取出来的是空，空请求的返回是0
 
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
+            WebRequest request = WebRequest.Create(url);
 
             request.Method = "GET";
             request.Timeout = 5000;
@@ -2220,16 +2218,13 @@ internal class UpdateWorker : MonoBehaviour
 
     public static string GetStreamingAssetsPath()//获取安装包中资源目录
     {
-        string path = "";
-        path = "jar:file://" + Application.dataPath + "!/assets/";
-        return path;
+        return "jar:file://" + Application.dataPath + "!/assets/";
     }
 
     // 获取时间戳 秒
     static long GetTimeStamp()
     {
-        DateTime now = DateTime.Now;
-        return now.ToUniversalTime().Ticks / 10000000L;
+        return DateTime.Now.ToUniversalTime().Ticks / TimeSpan.TicksPerSecond;
     }
 #endregion
 
@@ -2240,7 +2235,7 @@ internal class UpdateWorker : MonoBehaviour
         return buffer[0] + (buffer[1] << 8) + (buffer[2] << 16) + (buffer[3] << 24);
     }
 
-    byte[] cache = new byte[4];
+    byte[] cache = new byte[DOWNLOAD_HEADER_SIZE];
     int m_length = 0;
     MemoryStream m_result;
     int downloaded = 0;
@@ -2253,9 +2248,9 @@ internal class UpdateWorker : MonoBehaviour
         while (cnt < dataLength)
         {
             LogDebug("process 1cnt:" + cnt + "dataLength:" + dataLength);
-            if (m_length == 0 && dataLength - cnt >= 4)
+            if (m_length == 0 && dataLength - cnt >= DOWNLOAD_HEADER_SIZE)
             {
-                int bytesToRead = 4 - m_cacheCnt;
+                int bytesToRead = DOWNLOAD_HEADER_SIZE - m_cacheCnt;
                 Array.Copy(data, cnt, cache, m_cacheCnt, bytesToRead);
                 m_length = ToInt(cache);
                 m_cacheCnt = 0;
@@ -2265,7 +2260,7 @@ internal class UpdateWorker : MonoBehaviour
                 m_result = new System.IO.MemoryStream();
                 LogDebug("process header size:" + m_length);
             }
-            else if (m_length == 0 && dataLength - cnt < 4)
+            else if (m_length == 0 && dataLength - cnt < DOWNLOAD_HEADER_SIZE)
             {
                 Array.Copy(data, cnt, cache, 0, dataLength - cnt);
                 m_cacheCnt = dataLength - cnt;
